@@ -11,7 +11,8 @@ using KNmAplapBD.ServiceReference;
 
 namespace KNmAplapWCF
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono sends a FaultException's text to the client only when exception details are included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KNmAplapWCF : IKNmAplapWCF
     {
         public static readonly List<string> Calls = new List<string>();
