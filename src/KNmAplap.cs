@@ -209,19 +209,19 @@ namespace KNmAplapBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] aData;
-
-            if (!(Data is DBNull))
-                aData = (object[])Data;
-            else
-            {
-                aData = new object[1];
-                aData[0] = "";
-
-            }
+            object[] aData = null;
 
             try
             {
+                if (!(Data is DBNull))
+                    aData = (object[])Data;
+                else
+                {
+                    aData = new object[1];
+                    aData[0] = "";
+
+                }
+
                 return com.AS_DataRequest(ProviderName, aData);
             }
             catch (FaultException e)
