@@ -34,14 +34,12 @@ namespace KNmAplapBD.Tests
             host.Close();
         }
 
-        private object[] LogIn(string user)
+        private void LogIn()
         {
-            object[] payload = { user, "secreto" };
             object dataOut;
             string error;
             server.Set_Appserver("127.0.0.1:" + port, "KNmAplapWCF");
-            Assert.Equal(0, server.ProgramLogin(payload, out dataOut, out error));
-            return payload;
+            Assert.Equal(0, server.ProgramLogin(new object[] { User(), "secreto" }, out dataOut, out error));
         }
 
         private string User()
@@ -61,10 +59,10 @@ namespace KNmAplapBD.Tests
                 return StandIn.Calls.Count(call => call == line);
         }
 
-        private void Apply(string provider, object[] rows)
+        private void Apply(object[] rows)
         {
             int errorCount;
-            Assert.Equal(DBNull.Value, server.AS_ApplyUpdates(provider, rows, 0, out errorCount, ref ownerData));
+            Assert.Equal(DBNull.Value, server.AS_ApplyUpdates(User(), rows, 0, out errorCount, ref ownerData));
             Assert.Equal(0, errorCount);
         }
 
@@ -85,16 +83,16 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void ApplyUpdatesReturnsDBNullForTheServersNull()
         {
-            LogIn(User());
-            Apply(User(), new object[] { new object[] { 1, "uno" } });
+            LogIn();
+            Apply(new object[] { new object[] { 1, "uno" } });
             Assert.Equal(1, Received("AS_ApplyUpdates('" + User() + "', [[1, 'uno']], 0, null)"));
         }
 
         [Fact]
         public void GetRecordsWrapsParamsAndHandsBackEmptyText()
         {
-            LogIn(User());
-            Apply(User(), new object[] { new object[] { 1, "uno" }, new object[] { 2, "dos" } });
+            LogIn();
+            Apply(new object[] { new object[] { 1, "uno" }, new object[] { 2, "dos" } });
             int recsOut;
 
             object parameters = DBNull.Value;
@@ -114,7 +112,7 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void ServerFaultBecomesComExceptionWithItsText()
         {
-            LogIn(User());
+            LogIn();
             object parameters = DBNull.Value;
             int recsOut;
             COMException e = Assert.Throws<COMException>(() => server.AS_GetRecords("nadie" + port, -1, out recsOut, 0, "", ref parameters, ref ownerData));
@@ -124,15 +122,15 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void GetProviderNamesListsTheServersProviders()
         {
-            LogIn(User());
-            Apply(User(), new object[] { new object[] { 1 } });
+            LogIn();
+            Apply(new object[] { new object[] { 1 } });
             Assert.Contains(User(), ((string)server.AS_GetProviderNames()).Split(','));
         }
 
         [Fact]
         public void DataRequestSendsDBNullAsEmptyTextAndRejectsNonArrays()
         {
-            LogIn(User());
+            LogIn();
             Assert.Equal(new object[] { User() }, (object[])server.AS_DataRequest("datos", new object[] { User() }));
             Assert.Equal(new object[] { "" }, (object[])server.AS_DataRequest(User(), DBNull.Value));
             Assert.Equal(1, Received("AS_DataRequest('" + User() + "', [''])"));
@@ -144,22 +142,22 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void GetParamsReturnsTheServersAnswer()
         {
-            LogIn(User());
-            Apply(User(), new object[] { new object[] { 1 }, new object[] { 2 }, new object[] { 3 } });
+            LogIn();
+            Apply(new object[] { new object[] { 1 }, new object[] { 2 }, new object[] { 3 } });
             Assert.Equal(3, server.AS_GetParams(User(), ref ownerData));
         }
 
         [Fact]
         public void RowRequestReturnsTheServersAnswer()
         {
-            LogIn(User());
+            LogIn();
             Assert.Equal(new object[] { 7, User() }, (object[])server.AS_RowRequest("filas", new object[] { 7, User() }, 2, ref ownerData));
         }
 
         [Fact]
         public void ExecuteReachesTheServer()
         {
-            LogIn(User());
+            LogIn();
             object parameters = "p";
             server.AS_Execute(User(), "UPDATE t SET a = 1", ref parameters, ref ownerData);
             Assert.Equal(1, Received("AS_Execute('" + User() + "', 'UPDATE t SET a = 1', 'p', null)"));
@@ -168,7 +166,7 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void GenericReturnsTheServersIntAndData()
         {
-            LogIn(User());
+            LogIn();
             object dataOut;
             Assert.Equal(2, server.Generic(new object[] { User(), 5 }, out dataOut));
             Assert.Equal(new object[] { User(), 5 }, (object[])dataOut);
@@ -177,14 +175,14 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void BuscarFechaServidorReturnsTheServersDate()
         {
-            LogIn(User());
+            LogIn();
             Assert.InRange(server.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
 
         [Fact]
         public void ActualizarSalidasReachesTheServer()
         {
-            LogIn(User());
+            LogIn();
             server.ActualizarSalidas(User());
             Assert.Equal(1, Received("ActualizarSalidas('" + User() + "')"));
         }
@@ -192,7 +190,7 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void BuscarPathProgramaArregloReturnsTheServersData()
         {
-            LogIn(User());
+            LogIn();
             object dataOut;
             server.BuscarPathProgramaArreglo(new object[] { User(), "PRG02" }, "", "A", "ana", out dataOut);
             Assert.Equal(new object[] { User(), "PRG02" }, (object[])dataOut);
@@ -201,14 +199,14 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void GenerarRMTReturnsTheServersInt()
         {
-            LogIn(User());
+            LogIn();
             Assert.Equal(3, server.GenerarRMT(new object[] { User(), 1, 2 }));
         }
 
         [Fact]
         public void AsignaEmpresaReachesTheServer()
         {
-            LogIn(User());
+            LogIn();
             server.AsignaEmpresa(new object[] { User() });
             Assert.Equal(1, Received("AsignaEmpresa(['" + User() + "'])"));
         }
@@ -216,7 +214,7 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void EjecutarSQLReturnsTheServersIntDataAndError()
         {
-            LogIn(User());
+            LogIn();
             object dataOut;
             string error;
             Assert.Equal(1, server.EjecutarSQL(new object[] { User() }, out dataOut, out error));
@@ -227,7 +225,7 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void DisposeClosesTheLink()
         {
-            LogIn(User());
+            LogIn();
             server.Dispose();
             object dataOut;
             Assert.Throws<COMException>(() => server.Generic(new object[] { 1 }, out dataOut));
@@ -236,9 +234,9 @@ namespace KNmAplapBD.Tests
         [Fact]
         public void DroppedLinkReconnectsOnlyWhereTheCodeRetries()
         {
-            object[] payload = LogIn(User());
-            string login = "ProgramLogin(['" + payload[0] + "', 'secreto'])";
-            Apply(User(), new object[] { new object[] { 1, "uno" } });
+            LogIn();
+            string login = "ProgramLogin(['" + User() + "', 'secreto'])";
+            Apply(new object[] { new object[] { 1, "uno" } });
             object parameters = DBNull.Value, dataOut;
             int recsOut;
             string error;
@@ -254,7 +252,7 @@ namespace KNmAplapBD.Tests
             DropLink();
             Assert.Throws<COMException>(() => server.AS_Execute(User(), "", ref parameters, ref ownerData));
 
-            LogIn(User());
+            LogIn();
             DropLink();
             COMException e = Assert.Throws<COMException>(() => server.Generic(new object[] { 1 }, out dataOut));
             Assert.StartsWith("System.TimeoutException", e.Message);
