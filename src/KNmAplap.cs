@@ -51,8 +51,8 @@ namespace KNmAplapBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 is treated as a failure, and the server's error text is raised
-            // to the client.
+            // A login result of 1 is treated as a failure, and its error text is raised to the
+            // client.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -401,13 +401,13 @@ namespace KNmAplapBD
             {
                 p_data_out =  0;
                 p_txtError = e.Message; 
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message; 
-                return 0;
+                return 1;
             }
 
             catch (Exception e)

@@ -78,6 +78,10 @@ namespace KNmAplapBD.Tests
 
             Assert.Equal(1, server.ProgramLogin(new object[] { "", "secreto" }, out dataOut, out error));
             Assert.Equal("Usuario no informado", error);
+
+            DropLink();
+            Assert.Equal(1, server.ProgramLogin(new object[] { User(), "secreto" }, out dataOut, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]
