@@ -98,8 +98,9 @@ namespace KNmAplapBD
         }
 
         /// <summary>
-        /// On a communication failure or timeout, this reconnects, logs in again and makes exactly
-        /// one more attempt. A second failure is not wrapped by these handlers.
+        /// On a communication failure, this reconnects, logs in again and makes exactly one more
+        /// attempt. A second failure is not wrapped by these handlers. On a timeout the server may
+        /// already have applied the delta, so it reconnects and logs in again but sends nothing.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -123,12 +124,11 @@ namespace KNmAplapBD
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ((result == null) ? (object)DBNull.Value : result);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 this.InicializaServer();
 
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ((result == null) ? (object)DBNull.Value : result);
+                throw new COMException(e.GetType().FullName + Message);
             }
 
             catch (Exception e)
@@ -622,7 +622,8 @@ namespace KNmAplapBD
         /// <summary>
         /// This is the only method of IKNmAplap that reconnects and retries. The input is cast
         /// again inside each retry because the locals of the try block are not in scope in the
-        /// catch blocks.
+        /// catch blocks. On a timeout the server may already have run the statement, so it
+        /// reconnects and logs in again but sends nothing.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -659,19 +660,11 @@ namespace KNmAplapBD
                 return x;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 this.InicializaServer();
-                object[] oDataIN;
-                object[] oDataOUT;
 
-                oDataIN = (object[])pDataIN;
-
-                int x = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
-                pDataOUT = (object)oDataOUT;
-
-                return x;
-
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
 
             catch (Exception e)

@@ -249,19 +249,26 @@ namespace KNmAplapBD.Tests
             Assert.Single((object[])server.AS_GetRecords(User(), -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(2, Received(login));
 
+            // A timeout reconnects, but the write is not sent again: the server may have done it.
             DropLink();
-            Assert.Equal(1, server.EjecutarSQL(new object[] { User() }, out dataOut, out error));
+            COMException e = Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { User() }, out dataOut, out error));
+            Assert.StartsWith("System.TimeoutException", e.Message);
             Assert.Equal(3, Received(login));
+            Assert.Equal(1, server.EjecutarSQL(new object[] { User() }, out dataOut, out error));
+
+            DropLink();
+            Assert.Throws<COMException>(() => Apply(new object[] { new object[] { 2, "dos" } }));
+            Assert.Equal(4, Received(login));
 
             DropLink();
             Assert.Throws<COMException>(() => server.AS_Execute(User(), "", ref parameters, ref ownerData));
 
             LogIn();
             DropLink();
-            COMException e = Assert.Throws<COMException>(() => server.Generic(new object[] { 1 }, out dataOut));
+            e = Assert.Throws<COMException>(() => server.Generic(new object[] { 1 }, out dataOut));
             Assert.StartsWith("System.TimeoutException", e.Message);
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
-            Assert.Equal(4, Received(login));
+            Assert.Equal(5, Received(login));
         }
 
         [Fact]
