@@ -63,6 +63,8 @@ namespace KNmAplapBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             
             // crea un la instancia conectada al servicio
             // la instancia queda conectada al cliente que invoca el método Set_AppServer
