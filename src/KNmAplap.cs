@@ -31,8 +31,8 @@ namespace KNmAplapBD
         private object g_data_in ;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_servicePath;
         /// <summary>
         /// This text is shown instead of the exception's own message when a call times out or the
         /// link drops on the methods that do not retry.
@@ -50,7 +50,7 @@ namespace KNmAplapBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_servicePath);
             // A login result of 1 is treated as a failure, and its error text is raised to the
             // client.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -59,16 +59,16 @@ namespace KNmAplapBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB )
+        public void Set_Appserver(string address, string servicePath )
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_servicePath = servicePath;
             if (com != null)
                 ((IClientChannel)com).Abort();
             
             // crea un la instancia conectada al servicio
             // la instancia queda conectada al cliente que invoca el método Set_AppServer
-          com = new ServiceWrapper<ServiceReference.IKNmAplapWCF>(valueA, valueB).Channel;
+          com = new ServiceWrapper<ServiceReference.IKNmAplapWCF>(address, servicePath).Channel;
 
            
 
@@ -687,7 +687,7 @@ namespace KNmAplapBD
     public interface IKNmAplap
     {
      
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string servicePath);
         int ProgramLogin(object p_data_in, out object p_data_out, out String p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -9,17 +9,17 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// This opens a session channel of contract T to net.tcp://valueA/valueB, where valueA is the
-    /// application server's host:port and valueB the service's path on it.
+    /// This opens a session channel of contract T to net.tcp://address/servicePath, where address
+    /// is the application server's host:port and servicePath the service's path on it.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string servicePath)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + address + "/" + servicePath));
             KnownTypesSerializerBehavior.AddTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
