@@ -112,7 +112,7 @@ namespace KNmAplapBD
 
                 // A null result becomes DBNull so that the COM caller receives a Null variant
                 // rather than an empty reference.
-                return ((result == null) ? (object)DBNull.Value : result);
+                return result == null ? DBNull.Value : result;
             }
             catch (FaultException e)
             {
@@ -124,7 +124,7 @@ namespace KNmAplapBD
                 this.InicializaServer();
 
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ((result == null) ? (object)DBNull.Value : result);
+                return result == null ? DBNull.Value : result;
             }
             catch (TimeoutException e)
             {
@@ -390,7 +390,7 @@ namespace KNmAplapBD
 
                 object[] dataOut;
                 int r = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
-                p_data_out = (object)dataOut;
+                p_data_out = dataOut;
                 return r;
 
             }
@@ -440,7 +440,7 @@ namespace KNmAplapBD
                 object[] pData;
 
                 int r = com.Generic(oDataIN, out pData);
-                pDataOUT = (object)pData;
+                pDataOUT = pData;
 
                 return r;
             }
@@ -533,7 +533,7 @@ namespace KNmAplapBD
                 object[] pData;
 
                 com.BuscarPathProgramaArreglo(oArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
-                pDataOUT = (object)pData;
+                pDataOUT = pData;
                 
             }
             catch (FaultException e)
@@ -638,7 +638,7 @@ namespace KNmAplapBD
                 oDataIN = (object[])pDataIN;
 
                 int x = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
-                pDataOUT = (object)oDataOUT;
+                pDataOUT = oDataOUT;
                 
                
                 return x;
@@ -657,7 +657,7 @@ namespace KNmAplapBD
                 oDataIN = (object[])pDataIN;
 
                 int x = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
-                pDataOUT = (object)oDataOUT;
+                pDataOUT = oDataOUT;
 
                 return x;
 
