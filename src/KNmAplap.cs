@@ -385,11 +385,8 @@ namespace KNmAplapBD
             {
                 g_data_in = p_data_in;
 
-
-                object[] dataIn = (object[])p_data_in;
-
                 object[] dataOut;
-                int r = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                int r = com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return r;
 
@@ -528,11 +525,9 @@ namespace KNmAplapBD
             
             try
             {
-                object[] oArrPrograma = (object[])pArrPrograma;
-
                 object[] pData;
 
-                com.BuscarPathProgramaArreglo(oArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
                 pDataOUT = pData;
                 
             }
@@ -562,14 +557,7 @@ namespace KNmAplapBD
         {
             try
             {
-                
-                object[] oDataIN;
-
-                oDataIN = (object[])pDataIN;
-
-                int x = com.GenerarRMT(oDataIN);
-
-                return x;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -595,12 +583,7 @@ namespace KNmAplapBD
         {
             try
             {
-                object[] oDataIN;
-
-                oDataIN = (object[])pDataIN;
-
-              com.AsignaEmpresa(oDataIN);
-
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -631,13 +614,9 @@ namespace KNmAplapBD
         {
             try
             {
-              
-                object[] oDataIN;
                 object[] oDataOUT;
 
-                oDataIN = (object[])pDataIN;
-
-                int x = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
+                int x = com.EjecutarSQL((object[])pDataIN, out oDataOUT, out pStError);
                 pDataOUT = oDataOUT;
                 
                
@@ -651,12 +630,9 @@ namespace KNmAplapBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object[] oDataIN;
                 object[] oDataOUT;
 
-                oDataIN = (object[])pDataIN;
-
-                int x = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
+                int x = com.EjecutarSQL((object[])pDataIN, out oDataOUT, out pStError);
                 pDataOUT = oDataOUT;
 
                 return x;
